@@ -699,15 +699,16 @@ namespace NorteVex
             }
 
             //find all qouted printable chars in the string 
-            Regex regex2 = new Regex(@"=[0-9A-Z]{2}", RegexOptions.Multiline);
+            Regex regex2 = new Regex(@"(=[0-9A-Z]{2})+", RegexOptions.Multiline);
             MatchCollection matchesInput = regex2.Matches(input);
             foreach (Match m in matchesInput)
             {
                 try
                 {
-                    byte[] b = { byte.Parse(m.Groups[0].Value.Substring(1), System.Globalization.NumberStyles.AllowHexSpecifier) };
-                    char[] hexChar = enc.GetChars(b);
-                    input = input.Replace(m.Groups[0].Value, hexChar[0].ToString());
+                    // a character may take several bytes (UTF-8), so each run of bytes is decoded together
+                    byte[] b = new byte[m.Groups[1].Captures.Count];
+                    for (int k = 0; k < b.Length; k++) b[k] = byte.Parse(m.Groups[1].Captures[k].Value.Substring(1), System.Globalization.NumberStyles.AllowHexSpecifier);
+                    input = input.Replace(m.Groups[0].Value, enc.GetString(b));
                 }
                 catch
                 {
