@@ -1155,7 +1155,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("saving auto reply to " + sEmailTo);
-                FunctionClassObj.ExecuteCommand("INSERT INTO Email_"+ iProcessId + "_Master(Ticket_Id,Conversation_Date,Conversation_Type,Conversation_Sub_Type,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Email_Status,No_Of_Try)Values(" + FunctionClassObj.StringToInt(iTicketId) + ",GETDATE(),'" + sEmailType + "',"+"'Out',"+@"'" + iMailBoxId + @"',NULL,NULL,'" + (sEmailFrom ?? "").Replace("'", "''") + @"','" + (sEmailTo ?? "").Replace("'", "''") + @"',NULL,NULL,'" + (sSubject ?? "").Replace("'", "''") + @"','" + (sConversation ?? "").Replace("'", "''") + @"',NULL,'" + sStatus + @"',0);");
+                FunctionClassObj.ExecuteCommand("INSERT INTO Email_"+ iProcessId + "_Master(Ticket_Id,Conversation_Date,Conversation_Type,Conversation_Sub_Type,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Email_Status,No_Of_Try,Process_Id)Values(" + FunctionClassObj.StringToInt(iTicketId) + ",GETDATE(),'" + sEmailType + "',"+"'Out',"+@"'" + iMailBoxId + @"',NULL,NULL,'" + (sEmailFrom ?? "").Replace("'", "''") + @"','" + (sEmailTo ?? "").Replace("'", "''") + @"',NULL,NULL,'" + (sSubject ?? "").Replace("'", "''") + @"','" + (sConversation ?? "").Replace("'", "''") + @"',NULL,'" + sStatus + @"',0," + FunctionClassObj.StringToInt(iProcessId) + ");");
                 traceWithTime("Auto reply to " + sEmailTo + " saved successfully!!");
                 returnValue = true;
             }
