@@ -9,9 +9,9 @@ dotnet build tests/NorteVex.Tests/NorteVex.Tests.csproj -nologo -v q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
 work=$(mktemp -d)
 chmod 755 "$work"
-trap 'kill $(jobs -p) 2>/dev/null; dovecot -c "$work/dovecot.conf" stop 2>/dev/null; rm -rf "$work"' EXIT
+trap 'kill $(jobs -p) 2>/dev/null; dovecot -c "$work/dovecot.conf" stop 2>/dev/null; [ -n "${KEEP:-}" ] || rm -rf "$work"' EXIT
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$work/test.db" --port 14330 db/schema.sql &
-/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:12525 -c aiosmtpd.handlers.Mailbox "$work/mbox" &
+/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:12525 -c aiosmtpd.handlers.Mailbox "$work/sent" &
 mkdir -p "$work/mail/nv/new" "$work/mail/nv/cur" "$work/mail/nv/tmp"
 chown -R dovenull:dovenull "$work/mail"
 cat > "$work/dovecot.conf" <<CONF
@@ -45,7 +45,7 @@ for port in 14330 11110 12525; do
   for i in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 done
 cd "$work"
-MONO_IOMAP=all NV_MAIL="$work/mail/nv" NV_MBOX="$work/mbox" xvfb-run -a mono \
+MONO_IOMAP=all NV_MAIL="$work/mail/nv" NV_SENT="$work/sent" xvfb-run -a mono \
   "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   "$root/tests/NorteVex.Tests/bin/Debug/net48/NorteVex.Tests.dll" -noshadow | tee "$work/xunit.log"
 status=${PIPESTATUS[0]}

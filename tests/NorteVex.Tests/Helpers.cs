@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Specialized;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,13 +12,13 @@ namespace NorteVex.Tests
 {
     /// <summary>
     /// What the tests share: the program's own FunctionClass on the test database, the settings, the
-    /// POP3 mailbox folder and the SMTP server's mbox file that test.sh starts.
+    /// POP3 mailbox and the SMTP server's maildir that test.sh starts.
     /// </summary>
     static class Helpers
     {
         public static readonly FunctionClass Db = new FunctionClass();
         public static readonly string MailDir = Environment.GetEnvironmentVariable("NV_MAIL");
-        public static readonly string Mbox = Environment.GetEnvironmentVariable("NV_MBOX");
+        public static readonly string SentDir = Environment.GetEnvironmentVariable("NV_SENT");
         public const int SmtpPort = 12525, ClosedPort = 12526, Pop3Port = 11110;
 
         /// <summary>Empties the tables, the mailbox and the run flags, and sets the settings back.</summary>
@@ -31,16 +29,13 @@ namespace NorteVex.Tests
             foreach (string sFile in Directory.GetFiles(MailDir, "*", SearchOption.AllDirectories).Where(f => f.Contains("/new/") || f.Contains("/cur/")))
                 File.Delete(sFile);
             Program.isReceivingEmail = Program.isSendingEmail = false;
-            SetSetting("StopIncoming", "false");
-            SetSetting("StopOutGoing", "false");
-            SetSetting("SendTMSEmailAlso", "false");
         }
 
-        public static void SetSetting(string sKey, string sValue)
+        /// <summary>Sets a setting that the window read from App.config when it was made.</summary>
+        public static T WithSetting<T>(this T frmWindow, string sSetting, bool bValue) where T : Form
         {
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-            settings.Set(sKey, sValue);
+            typeof(T).GetField(sSetting, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(frmWindow, bValue);
+            return frmWindow;
         }
 
         /// <summary>Adds process iProcessId with one enabled mailbox account on the local servers; returns its id.</summary>
@@ -93,11 +88,16 @@ namespace NorteVex.Tests
         }
 
         /// <summary>Shows a Sending Email window and waits until its run closes it.</summary>
-        public static void RunSendWindow()
+        public static void RunSendWindow(SendEmail frmSend)
         {
-            SendEmail frmSend = new SendEmail();
             frmSend.Show();
             Assert.True(Pump(() => frmSend.IsDisposed));
+        }
+
+        /// <summary>The text of every message that reached the SMTP server.</summary>
+        public static string SentMail()
+        {
+            return string.Concat(Directory.GetFiles(SentDir, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
         }
 
         public static string TraceFile(string sPrefix)

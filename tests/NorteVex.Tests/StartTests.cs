@@ -12,8 +12,6 @@ namespace NorteVex.Tests
         public void Main_OpensReceiveAndSendWindows_OnlyWhileNoRunIsOn()
         {
             Helpers.Reset();
-            Helpers.SetSetting("StopIncoming", "true");
-            Helpers.SetSetting("StopOutGoing", "true");
             using (Main frmMain = new Main())
             {
                 frmMain.Show();
