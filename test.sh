@@ -9,7 +9,7 @@ dotnet build tests/NorteVex.Tests/NorteVex.Tests.csproj -nologo -v q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
 work=$(mktemp -d)
 chmod 755 "$work"
-trap 'kill $(jobs -p) 2>/dev/null; dovecot -c "$work/dovecot.conf" stop 2>/dev/null; [ -n "${KEEP:-}" ] || rm -rf "$work"' EXIT
+trap 'kill $(jobs -p) 2>/dev/null; dovecot -c "$work/dovecot.conf" stop 2>/dev/null; rm -rf "$work"' EXIT
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$work/test.db" --port 14330 db/schema.sql &
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:12525 -c aiosmtpd.handlers.Mailbox "$work/sent" &
 mkdir -p "$work/mail/nv/new" "$work/mail/nv/cur" "$work/mail/nv/tmp"
