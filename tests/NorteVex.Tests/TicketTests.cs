@@ -14,7 +14,7 @@ namespace NorteVex.Tests
             using (ReceiveEmail frmReceive = new ReceiveEmail())
             {
                 Assert.True(frmReceive.saveReplyEmail("7", "Reply Email", "1", "support@localhost", "alice@example.com", "Ticket Id:-7 Done", "<p>Done</p>", "NEW", "2", "3", "4", "5"));
-                DataRow dr = Helpers.Db.GetData("SELECT Ticket_Id,[To],Subject,Status_Id,Login_Id,Email_Status,No_Of_Try FROM Email_Conversation_Master WHERE Conversation_Type = 'Reply Email'").Rows[0];
+                DataRow dr = Helpers.Db.GetData("SELECT Conversation_Id,Ticket_Id,[To],Subject,Status_Id,Login_Id,Email_Status,No_Of_Try FROM Email_Conversation_Master WHERE Conversation_Type = 'Reply Email'").Rows[0];
                 Assert.Equal(7, dr["Ticket_Id"]);
                 Assert.Equal("alice@example.com", dr["To"]);
                 Assert.Equal("Ticket Id:-7 Done", dr["Subject"]);
@@ -22,6 +22,12 @@ namespace NorteVex.Tests
                 Assert.Equal(5, dr["Login_Id"]);
                 Assert.Equal("NEW", dr["Email_Status"]);
                 Assert.Equal(0, dr["No_Of_Try"]);
+
+                string sTmsTicketId = frmReceive.generateNewTicketId("3", "alice@example.com", "support@localhost", "Printer", "It's broken", "alice@example.com", "4", "22");
+                Assert.True(frmReceive.isTicketIdExists(sTmsTicketId));
+                frmReceive.updateTicketId(sTmsTicketId, (int)dr["Conversation_Id"]);
+                DataRow drTms = Helpers.Db.GetData("SELECT Ticket_Id,Status_Id,Queue_Id FROM Email_Conversation_Master WHERE Conversation_Id = " + dr["Conversation_Id"]).Rows[0];
+                Assert.Equal(new object[] { int.Parse(sTmsTicketId), 4, 3 }, drTms.ItemArray);
 
                 Assert.True(frmReceive.isEmailExist("<known@test>"));
                 Assert.False(frmReceive.isEmailExist("<unknown@test>"));
