@@ -11,8 +11,8 @@ using Xunit;
 namespace NorteVex.Tests
 {
     /// <summary>
-    /// What the tests share: the program's own FunctionClass on the test database, the settings, the
-    /// POP3 mailbox and the SMTP server's maildir that test.sh starts.
+    /// What the tests share: the program's own FunctionClass on the test database, the POP3 mailbox and
+    /// the SMTP server's maildir that test.sh starts, and the windows' trace files.
     /// </summary>
     static class Helpers
     {
@@ -21,12 +21,14 @@ namespace NorteVex.Tests
         public static readonly string SentDir = Environment.GetEnvironmentVariable("NV_SENT");
         public const int SmtpPort = 12525, ClosedPort = 12526, Pop3Port = 11110;
 
-        /// <summary>Empties the tables, the mailbox and the run flags, and sets the settings back.</summary>
+        /// <summary>Empties the tables, the mailbox, the trace files and the run flags.</summary>
         public static void Reset()
         {
             foreach (string sTable in Db.GetData("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES").Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString()))
                 Db.ExecuteCommand("DELETE FROM " + sTable);
             foreach (string sFile in Directory.GetFiles(MailDir, "*", SearchOption.AllDirectories).Where(f => f.Contains("/new/") || f.Contains("/cur/")))
+                File.Delete(sFile);
+            foreach (string sFile in Directory.GetFiles(".", "*box*.txt"))
                 File.Delete(sFile);
             Program.isReceivingEmail = Program.isSendingEmail = false;
         }
