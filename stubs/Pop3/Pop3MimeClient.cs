@@ -67,7 +67,7 @@ namespace Pop3
         public void GetMailboxStats(out int numberOfMails, out int mailboxSize)
         {
             EnsureConnected();
-            numberOfMails = client.Count;
+            numberOfMails = client.GetMessageCount();
             mailboxSize = (int)client.Size;
         }
 

@@ -202,9 +202,7 @@ static class Program
             int length = b[p + 1];
             p += 2 + length;
             if (length == 0) return null;
-            long value = 0;
-            for (int i = length - 1; i >= 0; i--) value = (value << 8) | b[p - length + i];
-            return length == 4 ? (int)value : length == 2 ? (short)value : length == 1 ? (byte)value : value;
+            return length == 8 ? BitConverter.ToInt64(b, p - 8) : length == 4 ? BitConverter.ToInt32(b, p - 4) : length == 2 ? BitConverter.ToInt16(b, p - 2) : b[p - 1];
         }
         if (type != 0xE7) throw new NotSupportedException("parameter type " + type);
         int maxLength = BitConverter.ToUInt16(b, p);
