@@ -11,7 +11,7 @@ namespace Chilkat
         private readonly MimeEntity[] attachments;
         private readonly string[] attachmentNames;
 
-        public Email(MimeMessage message)
+        internal Email(MimeMessage message)
         {
             this.message = message;
             attachments = message.Attachments.ToArray();

@@ -131,10 +131,17 @@ namespace Pop3
             public TraceLogger(Pop3MimeClient owner) { this.owner = owner; }
             public IAuthenticationSecretDetector AuthenticationSecretDetector { get; set; }
             public void LogConnect(Uri uri) { owner.RaiseTrace("Connected to " + uri); }
+            /// <summary>Raises the command with each secret that MailKit reports while it authenticates masked.</summary>
             public void LogClient(byte[] buffer, int offset, int count)
             {
-                string text = Encoding.ASCII.GetString(buffer, offset, count).TrimEnd();
-                owner.RaiseTrace(text.StartsWith("PASS ", StringComparison.OrdinalIgnoreCase) ? "PASS ****" : text);
+                int end = offset + count;
+                StringBuilder text = new StringBuilder();
+                foreach (AuthenticationSecret secret in AuthenticationSecretDetector?.DetectSecrets(buffer, offset, count) ?? new AuthenticationSecret[0])
+                {
+                    text.Append(Encoding.ASCII.GetString(buffer, offset, secret.StartIndex - offset)).Append("********");
+                    offset = secret.StartIndex + secret.Length;
+                }
+                owner.RaiseTrace(text.Append(Encoding.ASCII.GetString(buffer, offset, end - offset)).ToString().TrimEnd());
             }
             public void LogServer(byte[] buffer, int offset, int count) { owner.RaiseTrace(Encoding.ASCII.GetString(buffer, offset, count).TrimEnd()); }
             public void Dispose() { }
