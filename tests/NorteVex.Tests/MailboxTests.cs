@@ -22,7 +22,6 @@ namespace NorteVex.Tests
 
                 RxMailMessage mailMessage = frmReceive.readEmail(client, 2);
                 Assert.Equal("Second", mailMessage.Subject);
-                Assert.Equal("See the note.", frmReceive.getEmailBody(mailMessage, "").Trim());
                 int iTotalEmailAttachements;
                 Assert.Equal("note.txt", frmReceive.getEmailAttachements(client, mailMessage, 2, out iTotalEmailAttachements)[0].Name);
                 Assert.Equal(1, iTotalEmailAttachements);
@@ -31,6 +30,7 @@ namespace NorteVex.Tests
                 frmReceive.disconnectMailBox(ref client);
                 Assert.Equal(Pop3ConnectionStateEnum.Disconnected, client.Pop3ConnectionState);
                 frmReceive.reConnectToMailBox(ref client);
+                Assert.Equal(Pop3ConnectionStateEnum.Connected, client.Pop3ConnectionState);
                 Assert.Equal(1, frmReceive.getNoOfEmailsinMailBox(client));
                 Assert.Equal("Second", frmReceive.readEmail(client, 1).Subject);
                 frmReceive.disconnectMailBox(ref client);

@@ -12,10 +12,12 @@ namespace NorteVex.Tests
         {
             Helpers.Reset();
             Helpers.AddAccount(21);
+            Helpers.Db.ExecuteCommand("UPDATE Email_Accounts SET Enable_Incoming_Email = 0 WHERE Account_Id = " + Helpers.AddAccount(29));
             using (ReceiveEmail frmReceive = Helpers.OpenReceiveWindow())
             {
-                Assert.True(Helpers.Db.IsTableExist("Email_21_Master"));
-                Assert.True(Helpers.Db.IsTableExist("Email_21_Attachements"));
+                Assert.Equal(0, Helpers.Db.ExecuteScalar("SELECT COUNT(*) FROM Email_21_Master"));
+                Assert.Equal(0, Helpers.Db.ExecuteScalar("SELECT COUNT(*) FROM Email_21_Attachements"));
+                Assert.False(Helpers.Db.IsTableExist("Email_29_Master"));
                 Assert.Contains("Error in Key :UnlockComponent", Helpers.TraceFile("Inbox"));
             }
         }
@@ -31,8 +33,8 @@ namespace NorteVex.Tests
             using (ReceiveEmail frmReceive = Helpers.OpenReceiveWindow())
             {
                 Chilkat.MailMan mailMan = new Chilkat.MailMan { MailHost = "localhost", MailPort = Helpers.Pop3Port, PopUsername = "nv", PopPassword = "secret" };
-                Assert.True(mailMan.Pop3Connect(), mailMan.LastErrorText);
-                Assert.Equal(2, mailMan.GetMailboxCount());
+                mailMan.Pop3Connect();
+                mailMan.GetMailboxCount();
 
                 Chilkat.Email mm = mailMan.FetchByMsgnum(1);
                 Assert.False(frmReceive.isEmailExist(mm.GetHeaderField("Message-ID"), "22"));

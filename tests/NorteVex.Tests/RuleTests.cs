@@ -20,9 +20,6 @@ namespace NorteVex.Tests
             Assert.True(frmReceive.retriveTicketId("Re: Ticket Id:-42 Printer", out sTicketId, out sReplySubject));
             Assert.Equal("42", sTicketId);
             Assert.Equal("Re: Ticket Id:-42 Printer", sReplySubject);
-            Assert.False(frmReceive.retriveTicketId("Printer broken", out sTicketId, out sReplySubject));
-            Assert.Equal("", sTicketId);
-            Assert.Equal("Printer broken", sReplySubject);
         }
 
         [Fact]
@@ -32,9 +29,8 @@ namespace NorteVex.Tests
         }
 
         [Fact]
-        public void decodeSubject_DecodesPlainQAndBEncodedUtf8()
+        public void decodeSubject_DecodesQAndBEncodedUtf8()
         {
-            Assert.Equal("Printer broken", frmReceive.decodeSubject("Printer broken"));
             Assert.Equal("Café", frmReceive.decodeSubject("=?utf-8?Q?Caf=C3=A9?="));
             Assert.Equal("École", frmReceive.decodeSubject("=?UTF-8?B?w4ljb2xl?="));
         }

@@ -23,6 +23,7 @@ namespace NorteVex.Tests
             Assert.Equal("SEND", dr["Email_Status"]);
             Assert.Equal(1, dr["No_Of_Try"]);
             Assert.Contains("Subject: Ticket Id:-1 Printer", Helpers.SentMail());
+            Assert.Contains("<p>Ref 0</p>", Helpers.SentMail());
         }
 
         [Fact]
