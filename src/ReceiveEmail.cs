@@ -19,7 +19,6 @@ namespace NorteVex
         private DataTable dtMailbox = new DataTable();
         private int iTotalMailBox = 0;
 
-        private string traceMessageText = null;
         private string sAttachementFolder;
         private string sTracingFolder;
         private decimal mainstepValue;   // = 100 / mailbox count
@@ -1191,7 +1190,7 @@ namespace NorteVex
         {
             try
             {
-                traceMessageText = DateTime.Now.ToString("hh:mm:ss ") + message;
+                string traceMessageText = DateTime.Now.ToString("hh:mm:ss ") + message;
                 traceMessage(message);
                 if (enableTracingToFile)
                     File.AppendAllText(sTracingFolder + "\\Inbox" + DateTime.Now.ToString("ddMMyyyy") + ".txt", traceMessageText + System.Environment.NewLine);

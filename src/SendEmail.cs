@@ -23,7 +23,6 @@ namespace NorteVex
 
         int iTotalMailBox = 0;
         string sAttachementFolder;
-        string traceMessageText = null;
         string sTracingFolder;
         /// <summary>
         /// Per-row progress step and the leftover added at the end, so the bar totals 100. For
@@ -162,7 +161,7 @@ namespace NorteVex
             try
             {
                 // Only the file line carries the timestamp; the window shows the bare message.
-                traceMessageText = DateTime.Now.ToString("hh:mm:ss ") + message;
+                string traceMessageText = DateTime.Now.ToString("hh:mm:ss ") + message;
                 traceMessage(message);
 
                 // One trace file per day, named Outbox plus ddMMyyyy.
@@ -245,6 +244,7 @@ namespace NorteVex
                 traceWithTime("Total : " + iTotalMailBox + " Email(s) found in Outbox.");
 
                 // Gives time to read the count before sending starts or the window closes.
+                lblStatus.Refresh();
                 System.Threading.Thread.Sleep(5000);
 
                 if (StopOutGoing == false)
