@@ -33,6 +33,7 @@ namespace NorteVex
         private int noOfMaxTry = 10;
 
         private Chilkat.MailMan[] arMailBox;
+        private Thread tReadEmail;
         #endregion
 
         #region init
@@ -85,8 +86,8 @@ namespace NorteVex
                     mainstepValue = Math.Floor(100 / Convert.ToDecimal(iTotalMailBox));
                 else
                     mainstepValue = 1;
-                Thread t = new Thread(readEmail);
-                t.Start();
+                tReadEmail = new Thread(readEmail);
+                tReadEmail.Start();
                 traceWithTime("Thread Start..");
             }
             else
@@ -107,7 +108,7 @@ namespace NorteVex
                 string sTrackerTicketId = "";
                 traceWithTime("Start reading email..");
                 int i = 0;
-                while (i < iTotalMailBox)
+                while (i < iTotalMailBox && !StopIncoming)
                 {
                     String Process = dtMailbox.Rows[i]["Process_Id"].ToString();
                     traceWithTime("Start reading email for Process Id :" + Process);
@@ -151,7 +152,7 @@ namespace NorteVex
                             stepValue = 0;
                             remainder = mainstepValue;
                         }
-                        while (noOfEmails > 0)
+                        while (noOfEmails > 0 && !StopIncoming)
                         {
                             if (!bWaitForStart)
                             {
@@ -1250,7 +1251,9 @@ namespace NorteVex
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            Close();
+            // a running read stops after the current email and closes this window itself
+            if (tReadEmail != null && tReadEmail.IsAlive) StopIncoming = true;
+            else Close();
         }
         #endregion
     }

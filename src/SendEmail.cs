@@ -31,6 +31,7 @@ namespace NorteVex
         decimal mainstepValue;
         decimal mainstepDifference;
         string sQueryEmailOut = "";
+        Thread jalan2;
 
         bool enableTracingToFile = true;
         /// <summary>
@@ -88,6 +89,7 @@ namespace NorteVex
             {
                 foreach (DataRow dr in dtMailOutbox.Rows)
                 {
+                    if (StopOutGoing) break;
                     string sStatus = "ERROR";
 
                     try
@@ -212,7 +214,9 @@ namespace NorteVex
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            this.Close();
+            // a running send stops after the current row and closes this window itself
+            if (jalan2 != null && jalan2.IsAlive) StopOutGoing = true;
+            else this.Close();
         }
 
         private void timer1_Tick(object sender, EventArgs e)
@@ -260,7 +264,7 @@ namespace NorteVex
                             {
                                 // Sending runs off the UI thread so the window keeps repainting
                                 // and updating progress.
-                                Thread jalan2 = new Thread(new ThreadStart(sendEmail));
+                                jalan2 = new Thread(new ThreadStart(sendEmail));
                                 jalan2.Start();
                             }
                             else

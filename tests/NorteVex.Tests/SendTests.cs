@@ -1,4 +1,7 @@
+using System;
 using System.Data;
+using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace NorteVex.Tests
@@ -38,6 +41,22 @@ namespace NorteVex.Tests
             Assert.Equal(1, dt.Rows[0]["No_Of_Try"]);
             Assert.Equal(11, dt.Rows[1]["No_Of_Try"]);
             Assert.Equal(11, dt.Rows[2]["No_Of_Try"]);
+        }
+
+        [Fact]
+        public void Cancel_WhileSending_StopsAfterTheCurrentRow_AndMarksWhatWasSent()
+        {
+            Helpers.Reset();
+            QueueReplies("36", Helpers.AddAccount(36), "NEW", "NEW", "NEW", "NEW");
+            int iSentBefore = Directory.GetFiles(Helpers.SentDir, "*", SearchOption.AllDirectories).Length;
+            SendEmail frmSend = new SendEmail();
+            frmSend.Show();
+            Assert.True(Helpers.Pump(() => Helpers.Status(frmSend).Contains("Sending email to")));
+            typeof(SendEmail).GetMethod("btnCancel_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frmSend, new object[] { null, EventArgs.Empty });
+            Assert.True(Helpers.Pump(() => frmSend.IsDisposed));
+            int iMarkedSend = Helpers.Db.ExecuteScalar("SELECT COUNT(*) FROM Email_36_Master WHERE Email_Status = 'SEND'");
+            Assert.InRange(iMarkedSend, 1, 3);
+            Assert.Equal(iMarkedSend, Directory.GetFiles(Helpers.SentDir, "*", SearchOption.AllDirectories).Length - iSentBefore);
         }
 
         [Fact]
