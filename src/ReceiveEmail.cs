@@ -156,113 +156,71 @@ namespace NorteVex
                         {
                             if (!bWaitForStart)
                             {
-                                sNewUniqueMailEmailId = "";
-                                Chilkat.Email mm = arMailBox[i].FetchByMsgnum(iTotalEmailNo - noOfEmails + 1);
-                                if (mm != null)
+                                try
                                 {
-                                    sNewUniqueMailEmailId = Guid.NewGuid().ToString();
-                                    string emailbody;
-                                    var messageId = mm.GetHeaderField("Message-ID");
-                                    if (!isEmailExist(messageId, Process))
+                                    sNewUniqueMailEmailId = "";
+                                    Chilkat.Email mm = arMailBox[i].FetchByMsgnum(iTotalEmailNo - noOfEmails + 1);
+                                    if (mm != null)
                                     {
-                                        if (mm.HasHtmlBody())
-                                            emailbody = mm.GetHtmlBody();
-                                        else
-                                            emailbody = mm.GetPlainTextBody();
-                                        // Delete bounce messages without saving them, since auto replying to an unavailable mailbox leads to a reply loop.
-                                        if (mm.Subject.ToLower().ToString() == "mail delivery failed: returning message to sender")
+                                        sNewUniqueMailEmailId = Guid.NewGuid().ToString();
+                                        string emailbody;
+                                        var messageId = mm.GetHeaderField("Message-ID");
+                                        if (!isEmailExist(messageId, Process))
                                         {
-                                            deleteEmailFromMailBox(arMailBox[i], iTotalEmailNo - noOfEmails + 1);
-                                            noOfEmails--;
-                                            continue;
-                                        }
-                                        //Save Email Master
-                                        saveEmail(FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Account_Id"].ToString()), dtMailbox.Rows[i]["Account_Name"].ToString(), sNewUniqueMailEmailId, mm, emailbody, Process, out SrNo);
-                                        //Start Attachment
-                                        if (SrNo > 0)
-                                        {
-                                            int iTotalAttachements = mm.NumAttachments;
-                                            if (iTotalAttachements > 0)
-                                            {
-                                                string sAttachementPath = @"\attachement\" + sNewUniqueMailEmailId;
-                                                if (!Directory.Exists(sAttachementFolder + sAttachementPath)) Directory.CreateDirectory(sAttachementFolder + sAttachementPath);
-                                                for (int k = 0; k < iTotalAttachements; k++)
-                                                {
-                                                    if (!Directory.Exists(sAttachementFolder + sAttachementPath + @"\" + k)) Directory.CreateDirectory(sAttachementFolder + sAttachementPath + @"\" + k);
-                                                    mm.SetAttachmentFilename(k, attachmentFileName(mm.GetAttachmentFilename(k)));
-                                                    mm.SaveAttachedFile(k, sAttachementFolder + @"\" + sAttachementPath + @"\" + k);
-                                                    String path = sAttachementPath + @"\" + k + @"\" + mm.GetAttachmentFilename(k);
-                                                    FunctionClassObj.ExecuteCommand("INSERT INTO Email_" + Process + "_Attachements(Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) Values('" + SrNo + "','" + mm.GetAttachmentFilename(k).Replace("'", "") + "','" + mm.GetAttachmentContentType(k).Replace("'", "''") + "','~\\" + path.Replace("'", "") + "')");
-                                                    traceWithTime("Email attachement saved at " + path + " for Message Id :" + SrNo);
-                                                }
-                                            }
-                                        }
-                                        //End saving Attachment
-                                        //Retrive ticket no from subject if exist.
-                                        string replySubject;
-                                        retriveTicketId(mm.Subject, out sTrackerTicketId, out replySubject);
-                                        //Without using TMS Template
-                                        if (!Convert.ToBoolean(dtMailbox.Rows[i]["Save_Email_To_TMS"].ToString()))
-                                        {
-                                            //check tracker ticket id from email subject and attached to the same email to the ticket.
-                                            if (isTicketIdExists(sTrackerTicketId, FunctionClassObj.StringToInt(Process)))
-                                            {
-                                                //if tracking id exists update it in message master
-                                                updateTicketId(sTrackerTicketId, SrNo, Process);
-                                            }
+                                            if (mm.HasHtmlBody())
+                                                emailbody = mm.GetHtmlBody();
                                             else
+                                                emailbody = mm.GetPlainTextBody();
+                                            // Delete bounce messages without saving them, since auto replying to an unavailable mailbox leads to a reply loop.
+                                            if (mm.Subject.ToLower().ToString() == "mail delivery failed: returning message to sender")
                                             {
-                                                //if not save it as new email
-                                                //generate teacker ticket id
-                                                sTrackerTicketId = generateNewTicketId(Process);
-                                                //save to message master
-                                                updateMessageMaster(SrNo, sTrackerTicketId, Process);
-                                                // send auto reply email for new email and update ticket log
-                                                if ((enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True" && FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Auto_Response_EMail"].ToString()) > 0))
+                                                deleteEmailFromMailBox(arMailBox[i], iTotalEmailNo - noOfEmails + 1);
+                                                noOfEmails--;
+                                                continue;
+                                            }
+                                            //Save Email Master
+                                            saveEmail(FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Account_Id"].ToString()), dtMailbox.Rows[i]["Account_Name"].ToString(), sNewUniqueMailEmailId, mm, emailbody, Process, out SrNo);
+                                            //Start Attachment
+                                            if (SrNo > 0)
+                                            {
+                                                int iTotalAttachements = mm.NumAttachments;
+                                                if (iTotalAttachements > 0)
                                                 {
-                                                    saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), dtMailbox.Rows[i]["Email_Subject"].ToString().Replace("##Ticket_Id##", sTrackerTicketId), System.Net.WebUtility.HtmlDecode(dtMailbox.Rows[i]["Template_Body"].ToString().Replace("##Ticket_Id##", sTrackerTicketId).Replace("##Orignal_Mail##", emailbody)), "NONE");
-                                                }
-                                                else if ((enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True"))
-                                                {
-                                                    saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), replySubject, emailbody, "NONE");
+                                                    string sAttachementPath = @"\attachement\" + sNewUniqueMailEmailId;
+                                                    if (!Directory.Exists(sAttachementFolder + sAttachementPath)) Directory.CreateDirectory(sAttachementFolder + sAttachementPath);
+                                                    for (int k = 0; k < iTotalAttachements; k++)
+                                                    {
+                                                        if (!Directory.Exists(sAttachementFolder + sAttachementPath + @"\" + k)) Directory.CreateDirectory(sAttachementFolder + sAttachementPath + @"\" + k);
+                                                        mm.SetAttachmentFilename(k, attachmentFileName(mm.GetAttachmentFilename(k)));
+                                                        mm.SaveAttachedFile(k, sAttachementFolder + @"\" + sAttachementPath + @"\" + k);
+                                                        String path = sAttachementPath + @"\" + k + @"\" + mm.GetAttachmentFilename(k);
+                                                        FunctionClassObj.ExecuteCommand("INSERT INTO Email_" + Process + "_Attachements(Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) Values('" + SrNo + "','" + mm.GetAttachmentFilename(k).Replace("'", "") + "','" + mm.GetAttachmentContentType(k).Replace("'", "''") + "','~\\" + path.Replace("'", "") + "')");
+                                                        traceWithTime("Email attachement saved at " + path + " for Message Id :" + SrNo);
+                                                    }
                                                 }
                                             }
-                                        }
-                                        //USING TMS Template
-                                        else
-                                        {
-                                            DataTable dtTMSQueueMaster = FunctionClassObj.GetData("SELECT TMS_Queue_Master.Queue_Id,TMS_Email_Accounts.Account_Id,Display_Name Account_Name ," +
-                                            "Email_Id,User_Name,Email_Password,POP3_Server,POP3_Port,POP3_isSSl,SMTP_Server,SMTP_Port,SMTP_isSSL,TMS_Queue_Master.Default_Account_Id,TMS_Template_Master.Email_Subject,TMS_Template_Master.Template_Body,TMS_Queue_Master.Auto_Reply_Email,Auto_Email_To " +
-                                            "FROM TMS_Queue_Master JOIN TMS_Queue_EmailAccount ON TMS_Queue_Master.Queue_Id = TMS_Queue_EmailAccount.Queue_Id " +
-                                            "JOIN TMS_Email_Accounts ON TMS_Queue_EmailAccount.Account_Id = TMS_Email_Accounts.Account_Id " +
-                                            "LEFT JOIN TMS_Template_Master ON TMS_Template_Master.Template_Id = TMS_Queue_Master.Auto_Reply_Email " +
-                                            "WHERE TMS_Queue_Master.isActive = 1 AND Process_Id=" + Process);
-                                            // Save TMS Ticket.
-                                            if (dtTMSQueueMaster.Rows.Count > 0)
+                                            //End saving Attachment
+                                            //Retrive ticket no from subject if exist.
+                                            string replySubject;
+                                            retriveTicketId(mm.Subject, out sTrackerTicketId, out replySubject);
+                                            //Without using TMS Template
+                                            if (!Convert.ToBoolean(dtMailbox.Rows[i]["Save_Email_To_TMS"].ToString()))
                                             {
-                                                string sInitialStatus = FunctionClassObj.ExecuteScalarString("SELECT Status_Id FROM TMS_Status_Master WHERE Status_Type = 'Initial Status' AND isActive = 1 ORDER BY Order_No");
-                                                string sInitialStatusName = FunctionClassObj.ExecuteScalarString("SELECT Status_Name FROM TMS_Status_Master WHERE Status_Type = 'Initial Status' AND isActive = 1 ORDER BY Order_No");
-                                                string sFinalStatus = FunctionClassObj.ExecuteScalarString("SELECT Status_Id FROM TMS_Status_Master WHERE Status_Type = 'Final Status' AND isActive = 1 ORDER BY Order_No DESC");
-                                                saveEmailToTMS(FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Account_Id"].ToString()), dtMailbox.Rows[i]["Account_Name"].ToString(), sNewUniqueMailEmailId, mm, emailbody, sInitialStatus, dtTMSQueueMaster.Rows[0]["Queue_Id"].ToString(), out iTmsSrNo);
-                                                if (isTicketIdExists(sTrackerTicketId))
+                                                //check tracker ticket id from email subject and attached to the same email to the ticket.
+                                                if (isTicketIdExists(sTrackerTicketId, FunctionClassObj.StringToInt(Process)))
                                                 {
-                                                    //update email to ticket id
+                                                    //if tracking id exists update it in message master
                                                     updateTicketId(sTrackerTicketId, SrNo, Process);
-                                                    //update ticket no to conversation master
-                                                    updateTicketId(sTrackerTicketId, iTmsSrNo);
-
-                                                    FunctionClassObj.TicketActionLog(FunctionClassObj.StringToInt(sTrackerTicketId), 0, "Incoming Email", "New email received");
                                                 }
                                                 else
                                                 {
-                                                    //generate new ticket Id
-                                                    sTrackerTicketId = generateNewTicketId(dtTMSQueueMaster.Rows[0]["Queue_Id"].ToString(), mm.From.ToString(), mm.GetTo(0).ToString(), mm.Subject, mm.Body.Replace("'", "''"), mm.From.ToString(), sInitialStatus, Process);
-                                                    //update new ticked id to email master
-                                                    updateTicketId(sTrackerTicketId, SrNo, Process);
-                                                    //update new ticket no to lead generation outcome
-                                                    updateMessageMaster(iTmsSrNo, sTrackerTicketId, "New", "None");
-                                                    FunctionClassObj.TicketActionLog(FunctionClassObj.StringToInt(sTrackerTicketId), 0, "New Ticket", "New ticket generated from incoming email");
-                                                    if (enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True" && FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Auto_Response_EMail"].ToString()) > 0)
+                                                    //if not save it as new email
+                                                    //generate teacker ticket id
+                                                    sTrackerTicketId = generateNewTicketId(Process);
+                                                    //save to message master
+                                                    updateMessageMaster(SrNo, sTrackerTicketId, Process);
+                                                    // send auto reply email for new email and update ticket log
+                                                    if ((enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True" && FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Auto_Response_EMail"].ToString()) > 0))
                                                     {
                                                         saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), dtMailbox.Rows[i]["Email_Subject"].ToString().Replace("##Ticket_Id##", sTrackerTicketId), System.Net.WebUtility.HtmlDecode(dtMailbox.Rows[i]["Template_Body"].ToString().Replace("##Ticket_Id##", sTrackerTicketId).Replace("##Orignal_Mail##", emailbody)), "NONE");
                                                     }
@@ -272,12 +230,62 @@ namespace NorteVex
                                                     }
                                                 }
                                             }
+                                            //USING TMS Template
+                                            else
+                                            {
+                                                DataTable dtTMSQueueMaster = FunctionClassObj.GetData("SELECT TMS_Queue_Master.Queue_Id,TMS_Email_Accounts.Account_Id,Display_Name Account_Name ," +
+                                                "Email_Id,User_Name,Email_Password,POP3_Server,POP3_Port,POP3_isSSl,SMTP_Server,SMTP_Port,SMTP_isSSL,TMS_Queue_Master.Default_Account_Id,TMS_Template_Master.Email_Subject,TMS_Template_Master.Template_Body,TMS_Queue_Master.Auto_Reply_Email,Auto_Email_To " +
+                                                "FROM TMS_Queue_Master JOIN TMS_Queue_EmailAccount ON TMS_Queue_Master.Queue_Id = TMS_Queue_EmailAccount.Queue_Id " +
+                                                "JOIN TMS_Email_Accounts ON TMS_Queue_EmailAccount.Account_Id = TMS_Email_Accounts.Account_Id " +
+                                                "LEFT JOIN TMS_Template_Master ON TMS_Template_Master.Template_Id = TMS_Queue_Master.Auto_Reply_Email " +
+                                                "WHERE TMS_Queue_Master.isActive = 1 AND Process_Id=" + Process);
+                                                // Save TMS Ticket.
+                                                if (dtTMSQueueMaster.Rows.Count > 0)
+                                                {
+                                                    string sInitialStatus = FunctionClassObj.ExecuteScalarString("SELECT Status_Id FROM TMS_Status_Master WHERE Status_Type = 'Initial Status' AND isActive = 1 ORDER BY Order_No");
+                                                    string sInitialStatusName = FunctionClassObj.ExecuteScalarString("SELECT Status_Name FROM TMS_Status_Master WHERE Status_Type = 'Initial Status' AND isActive = 1 ORDER BY Order_No");
+                                                    string sFinalStatus = FunctionClassObj.ExecuteScalarString("SELECT Status_Id FROM TMS_Status_Master WHERE Status_Type = 'Final Status' AND isActive = 1 ORDER BY Order_No DESC");
+                                                    saveEmailToTMS(FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Account_Id"].ToString()), dtMailbox.Rows[i]["Account_Name"].ToString(), sNewUniqueMailEmailId, mm, emailbody, sInitialStatus, dtTMSQueueMaster.Rows[0]["Queue_Id"].ToString(), out iTmsSrNo);
+                                                    if (isTicketIdExists(sTrackerTicketId))
+                                                    {
+                                                        //update email to ticket id
+                                                        updateTicketId(sTrackerTicketId, SrNo, Process);
+                                                        //update ticket no to conversation master
+                                                        updateTicketId(sTrackerTicketId, iTmsSrNo);
 
+                                                        FunctionClassObj.TicketActionLog(FunctionClassObj.StringToInt(sTrackerTicketId), 0, "Incoming Email", "New email received");
+                                                    }
+                                                    else
+                                                    {
+                                                        //generate new ticket Id
+                                                        sTrackerTicketId = generateNewTicketId(dtTMSQueueMaster.Rows[0]["Queue_Id"].ToString(), mm.From.ToString(), mm.GetTo(0) ?? "", mm.Subject, mm.Body, mm.From.ToString(), sInitialStatus, Process);
+                                                        //update new ticked id to email master
+                                                        updateTicketId(sTrackerTicketId, SrNo, Process);
+                                                        //update new ticket no to lead generation outcome
+                                                        updateMessageMaster(iTmsSrNo, sTrackerTicketId, "New", "None");
+                                                        FunctionClassObj.TicketActionLog(FunctionClassObj.StringToInt(sTrackerTicketId), 0, "New Ticket", "New ticket generated from incoming email");
+                                                        if (enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True" && FunctionClassObj.StringToInt(dtMailbox.Rows[i]["Auto_Response_EMail"].ToString()) > 0)
+                                                        {
+                                                            saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), dtMailbox.Rows[i]["Email_Subject"].ToString().Replace("##Ticket_Id##", sTrackerTicketId), System.Net.WebUtility.HtmlDecode(dtMailbox.Rows[i]["Template_Body"].ToString().Replace("##Ticket_Id##", sTrackerTicketId).Replace("##Orignal_Mail##", emailbody)), "NONE");
+                                                        }
+                                                        else if ((enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True"))
+                                                        {
+                                                            saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), replySubject, emailbody, "NONE");
+                                                        }
+                                                    }
+                                                }
+
+                                            }
                                         }
+                                        //Delete email from telecallingi email server.
+                                        if (enableAutoDeleteEmail)
+                                            deleteEmailFromMailBox(arMailBox[i], iTotalEmailNo - noOfEmails + 1);
                                     }
-                                    //Delete email from telecallingi email server.
-                                    if (enableAutoDeleteEmail)
-                                        deleteEmailFromMailBox(arMailBox[i], iTotalEmailNo - noOfEmails + 1);
+                                }
+                                catch (Exception ex)
+                                {
+                                    // one email that fails is left on the server and the others are still read
+                                    traceWithTime("Error :" + ex.Message);
                                 }
                                 noOfEmails--;
                                 updateProgressBar(Convert.ToInt32(stepValue));
@@ -556,7 +564,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("saving email with unique id : " + sEmailUniqueId);
-                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO Email_" + sProcess + @"_Master(Conversation_Sub_Type,Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Conversation_Type,Email_Status,No_Of_Try,Process_Id)Values('In',GETDATE(),'" + iMailBoxId + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"',N'" + FilterEmailAddress(mailMailMessage.From.ToString().Replace("'", "''")) + @"',N'" + mailMailMessage.GetTo(0).ToString().Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"',N'" + decodeSubject(mailMailMessage.Subject.ToString()).Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"','Incoming Email','None',0," + FunctionClassObj.StringToInt(sProcess) + @");SELECT SCOPE_IDENTITY()");
+                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO Email_" + sProcess + @"_Master(Conversation_Sub_Type,Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Conversation_Type,Email_Status,No_Of_Try,Process_Id)Values('In',GETDATE(),'" + iMailBoxId + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"',N'" + FilterEmailAddress(mailMailMessage.From.ToString().Replace("'", "''")) + @"',N'" + (mailMailMessage.GetTo(0) ?? "").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"',N'" + decodeSubject(mailMailMessage.Subject.ToString()).Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"','Incoming Email','None',0," + FunctionClassObj.StringToInt(sProcess) + @");SELECT SCOPE_IDENTITY()");
                 traceWithTime("email with unique id : " + sEmailUniqueId + " saved successfully");
                 returnValue = true;
             }
@@ -607,7 +615,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("saving email with unique id : " + sEmailUniqueId);
-                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO TMS_Conversation_Master(Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Status_Id,Queue_Id,Priority_Id,Login_Id,Conversation_Type,Email_Status,No_Of_Try)Values(GETDATE(),'" + Convert.ToString(iMailBoxId) + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"','" + mailMailMessage.From.ToString().Replace("'", "''") + @"','" + mailMailMessage.GetTo(0).ToString().Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"','" + mailMailMessage.Subject.ToString().Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"'," + sStatus + @"," + sQueue + @",0,0,'Incoming Email','None',0);SELECT SCOPE_IDENTITY()");
+                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO TMS_Conversation_Master(Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Status_Id,Queue_Id,Priority_Id,Login_Id,Conversation_Type,Email_Status,No_Of_Try)Values(GETDATE(),'" + Convert.ToString(iMailBoxId) + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"','" + mailMailMessage.From.ToString().Replace("'", "''") + @"','" + (mailMailMessage.GetTo(0) ?? "").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"','" + mailMailMessage.Subject.ToString().Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"'," + sStatus + @"," + sQueue + @",0,0,'Incoming Email','None',0);SELECT SCOPE_IDENTITY()");
                 traceWithTime("email with unique id : " + sEmailUniqueId + " saved successfully");
                 returnValue = true;
             }

@@ -48,10 +48,10 @@ namespace NorteVex.Tests
                 "VALUES('Support','support@localhost','nv','secret','localhost'," + Pop3Port + ",0,'localhost'," + iSmtpPort + ",0,1,0," + iProcessId + ",1);SELECT SCOPE_IDENTITY()");
         }
 
-        /// <summary>Puts a message into the POP3 mailbox; messages are numbered in the order they are put.</summary>
-        public static void PutMail(string sMessageId, string sSubject, string sBodyPart)
+        /// <summary>Puts a message into the POP3 mailbox (with no To header when sTo is null); messages are numbered in the order they are put.</summary>
+        public static void PutMail(string sMessageId, string sSubject, string sBodyPart, string sTo = "support@localhost")
         {
-            string sMessage = "From: Alice <alice@example.com>\r\nTo: support@localhost\r\nCc: bob@example.com\r\nSubject: " + sSubject +
+            string sMessage = "From: Alice <alice@example.com>\r\n" + (sTo == null ? "" : "To: " + sTo + "\r\n") + "Cc: bob@example.com\r\nSubject: " + sSubject +
                 "\r\nMessage-ID: " + sMessageId + "\r\nMIME-Version: 1.0\r\n" + sBodyPart;
             File.WriteAllText(Path.Combine(MailDir, "new", DateTime.Now.Ticks + "." + sMessageId.Trim('<', '>') + ".test"), sMessage.Replace("\r\n", "\n"));
             Thread.Sleep(20);

@@ -30,6 +30,7 @@ namespace NorteVex.Tests
             int iAccountId = Helpers.AddAccount(22);
             Helpers.PutMail("<first@test>", "Printer broken", Helpers.BodyWithAttachment);
             Helpers.PutMail("<second@test>", "Re: Ticket Id:-1 Printer broken", Helpers.TextBody);
+            Helpers.PutMail("<third@test>", "Sent to undisclosed recipients", Helpers.TextBody, null);
             using (ReceiveEmail frmReceive = Helpers.OpenReceiveWindow())
             {
                 Chilkat.MailMan mailMan = new Chilkat.MailMan { MailHost = "localhost", MailPort = Helpers.Pop3Port, PopUsername = "nv", PopPassword = "secret" };
@@ -67,9 +68,12 @@ namespace NorteVex.Tests
                 frmReceive.updateTicketId(sTicketId, SrNo, "22");
                 Assert.Equal(1, Helpers.Db.ExecuteScalar("SELECT Ticket_Id FROM Email_22_Master WHERE Conversation_Id = " + SrNo));
 
+                Chilkat.Email mmNoTo = mailMan.FetchByMsgnum(3);
+                Assert.True(frmReceive.saveEmail(iAccountId, "Support", Guid.NewGuid().ToString(), mmNoTo, mmNoTo.GetPlainTextBody(), "22", out SrNo));
+
                 frmReceive.deleteEmailFromMailBox(mailMan, 1);
                 frmReceive.disconnectMailBox(ref mailMan);
-                Assert.Single(Directory.GetFiles(Path.Combine(Helpers.MailDir, "cur")));
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(Helpers.MailDir, "cur")).Length);
             }
         }
     }
