@@ -226,7 +226,7 @@ namespace NorteVex
                                                     }
                                                     else if ((enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True"))
                                                     {
-                                                        saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), replySubject, emailbody, "NONE");
+                                                        saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), "Re:Ticket Id:-" + sTrackerTicketId + " " + replySubject, emailbody, "NONE");
                                                     }
                                                 }
                                             }
@@ -270,7 +270,7 @@ namespace NorteVex
                                                         }
                                                         else if ((enableAutoReply && dtMailbox.Rows[i]["isAutoResponse"].ToString() == "True"))
                                                         {
-                                                            saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), replySubject, emailbody, "NONE");
+                                                            saveReplyEmail(Process, sTrackerTicketId, "Auto Reply Email", dtMailbox.Rows[i]["Account_Id"].ToString(), dtMailbox.Rows[i]["Email_Id"].ToString(), mm.From.ToString(), "Re:Ticket Id:-" + sTrackerTicketId + " " + replySubject, emailbody, "NONE");
                                                         }
                                                     }
                                                 }
@@ -930,7 +930,7 @@ namespace NorteVex
             {
                 int j;
                 traceWithTime("Updating Ticket Id ");
-                j = FunctionClassObj.ExecuteCommand("UPDATE Email_Conversation_Master SET Ticket_Id = TMS_Ticket_Master.Ticket_Id,Status_Id = TMS_Ticket_Master.Status_Id,Priority_Id = TMS_Ticket_Master.Priority_Id,Queue_Id = TMS_Ticket_Master.Queue_Id,Login_Id = TMS_Ticket_Master.Login_Id FROM TMS_Ticket_Master WHERE TMS_Ticket_Master.Ticket_Id = " + sTicketId + " AND Conversation_Id = " + sConversationId);
+                j = FunctionClassObj.ExecuteCommand("UPDATE TMS_Conversation_Master SET Ticket_Id = TMS_Ticket_Master.Ticket_Id,Status_Id = TMS_Ticket_Master.Status_Id,Priority_Id = TMS_Ticket_Master.Priority_Id,Queue_Id = TMS_Ticket_Master.Queue_Id,Login_Id = TMS_Ticket_Master.Login_Id FROM TMS_Ticket_Master WHERE TMS_Ticket_Master.Ticket_Id = " + sTicketId + " AND Conversation_Id = " + sConversationId);
                 if (j > 0)
                     traceWithTime("Ticket Id " + sTicketId + " updated successfully.");
                 else
@@ -999,7 +999,7 @@ namespace NorteVex
             {
                 traceWithTime("updateing Ticket Id ");
                 int j;
-                j = FunctionClassObj.ExecuteCommand("UPDATE Email_Conversation_Master SET Ticket_Id = " + sTicketId + " WHERE Conversation_Id = " + iSrNo);
+                j = FunctionClassObj.ExecuteCommand("UPDATE TMS_Conversation_Master SET Ticket_Id = " + sTicketId + " WHERE Conversation_Id = " + iSrNo);
                 if (j > 0)
                     traceWithTime("Ticket Id updated successfully.");
                 else

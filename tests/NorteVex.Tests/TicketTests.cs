@@ -25,8 +25,11 @@ namespace NorteVex.Tests
 
                 string sTmsTicketId = frmReceive.generateNewTicketId("3", "alice@example.com", "support@localhost", "Printer", "It's broken", "alice@example.com", "4", "22");
                 Assert.True(frmReceive.isTicketIdExists(sTmsTicketId));
-                frmReceive.updateTicketId(sTmsTicketId, (int)dr["Conversation_Id"]);
-                DataRow drTms = Helpers.Db.GetData("SELECT Ticket_Id,Status_Id,Queue_Id FROM Email_Conversation_Master WHERE Conversation_Id = " + dr["Conversation_Id"]).Rows[0];
+                int iTmsConversationId = Helpers.Db.ExecuteScalar("INSERT INTO TMS_Conversation_Master(Subject) VALUES('Printer');SELECT SCOPE_IDENTITY()");
+                frmReceive.updateMessageMaster(iTmsConversationId, "99", "New", "None");
+                Assert.Equal(99, Helpers.Db.ExecuteScalar("SELECT Ticket_Id FROM TMS_Conversation_Master WHERE Conversation_Id = " + iTmsConversationId));
+                frmReceive.updateTicketId(sTmsTicketId, iTmsConversationId);
+                DataRow drTms = Helpers.Db.GetData("SELECT Ticket_Id,Status_Id,Queue_Id FROM TMS_Conversation_Master WHERE Conversation_Id = " + iTmsConversationId).Rows[0];
                 Assert.Equal(new object[] { int.Parse(sTmsTicketId), 4, 3 }, drTms.ItemArray);
 
                 Assert.True(frmReceive.isEmailExist("<known@test>"));
