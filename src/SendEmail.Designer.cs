@@ -1,8 +1,4 @@
-using System;
-using System.ComponentModel;
 using System.Windows.Forms;
-using System.Threading;
-using Chilkat;
 
 namespace NorteVex
 {
