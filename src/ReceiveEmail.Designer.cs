@@ -81,7 +81,7 @@ namespace NorteVex
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = " Receiving Email";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ReceiveEmail_FormClosing);
-            this.Load += new System.EventHandler(this.EmailClient_Load);
+            this.Load += new System.EventHandler(this.ReceiveEmail_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -66,7 +66,7 @@ namespace NorteVex
         #endregion
 
         #region Readtemail
-        private void EmailClient_Load(object sender, EventArgs e)
+        private void ReceiveEmail_Load(object sender, EventArgs e)
         {
 
             if (!StopIncoming)

@@ -73,8 +73,8 @@ namespace NorteVex
             this.Name = "SendEmail";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = " Sending Email";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ReceiveEmail_FormClosing);
-            this.Load += new System.EventHandler(this.EmailClient_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SendEmail_FormClosing);
+            this.Load += new System.EventHandler(this.SendEmail_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

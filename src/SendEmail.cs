@@ -31,7 +31,7 @@ namespace NorteVex
         decimal mainstepValue;
         decimal mainstepDifference;
         string sQueryEmailOut = "";
-        Thread jalan2;
+        Thread tSendEmail;
 
         bool enableTracingToFile = true;
         /// <summary>
@@ -75,7 +75,7 @@ namespace NorteVex
             }
         }
 
-        private void EmailClient_Load(object sender, EventArgs e)
+        private void SendEmail_Load(object sender, EventArgs e)
         {
         }
 
@@ -204,7 +204,7 @@ namespace NorteVex
                 this.Close();
         }
 
-        private void ReceiveEmail_FormClosing(object sender, FormClosingEventArgs e)
+        private void SendEmail_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Runs on every close path, including Cancel, so the flag is cleared however the run
             // ends.
@@ -215,7 +215,7 @@ namespace NorteVex
         private void btnCancel_Click(object sender, EventArgs e)
         {
             // a running send stops after the current row and closes this window itself
-            if (jalan2 != null && jalan2.IsAlive) StopOutGoing = true;
+            if (tSendEmail != null && tSendEmail.IsAlive) StopOutGoing = true;
             else this.Close();
         }
 
@@ -264,8 +264,8 @@ namespace NorteVex
                             {
                                 // Sending runs off the UI thread so the window keeps repainting
                                 // and updating progress.
-                                jalan2 = new Thread(new ThreadStart(sendEmail));
-                                jalan2.Start();
+                                tSendEmail = new Thread(new ThreadStart(sendEmail));
+                                tSendEmail.Start();
                             }
                             else
                             {
