@@ -832,13 +832,13 @@ namespace NorteVex
             }
             return returnValue;
         }
-        public bool isTicketIdExists(string sTicketId, int sProcessId)
+        public bool isTicketIdExists(string sTicketId, int iProcessId)
         {
             bool returnValue = false;
             try
             {
                 traceWithTime("Checking Ticket Id :- " + sTicketId + " in database.");
-                int iTotalRecord = FunctionClassObj.ExecuteScalar("SELECT Count(Ticket_Id) FROM Email_" + sProcessId.ToString() + "_Master WHERE Ticket_Id = " + FunctionClassObj.StringToInt(sTicketId));
+                int iTotalRecord = FunctionClassObj.ExecuteScalar("SELECT Count(Ticket_Id) FROM Email_" + iProcessId.ToString() + "_Master WHERE Ticket_Id = " + FunctionClassObj.StringToInt(sTicketId));
                 if (iTotalRecord > 0)
                 {
                     traceWithTime(sTicketId + " Ticket Id found in database");
@@ -924,13 +924,13 @@ namespace NorteVex
             }
             return sTicketId;
         }
-        public string updateTicketId(string sTicketId, int sConversationId)
+        public string updateTicketId(string sTicketId, int iConversationId)
         {
             try
             {
                 int j;
                 traceWithTime("Updating Ticket Id ");
-                j = FunctionClassObj.ExecuteCommand("UPDATE TMS_Conversation_Master SET Ticket_Id = TMS_Ticket_Master.Ticket_Id,Status_Id = TMS_Ticket_Master.Status_Id,Priority_Id = TMS_Ticket_Master.Priority_Id,Queue_Id = TMS_Ticket_Master.Queue_Id,Login_Id = TMS_Ticket_Master.Login_Id FROM TMS_Ticket_Master WHERE TMS_Ticket_Master.Ticket_Id = " + sTicketId + " AND Conversation_Id = " + sConversationId);
+                j = FunctionClassObj.ExecuteCommand("UPDATE TMS_Conversation_Master SET Ticket_Id = TMS_Ticket_Master.Ticket_Id,Status_Id = TMS_Ticket_Master.Status_Id,Priority_Id = TMS_Ticket_Master.Priority_Id,Queue_Id = TMS_Ticket_Master.Queue_Id,Login_Id = TMS_Ticket_Master.Login_Id FROM TMS_Ticket_Master WHERE TMS_Ticket_Master.Ticket_Id = " + sTicketId + " AND Conversation_Id = " + iConversationId);
                 if (j > 0)
                     traceWithTime("Ticket Id " + sTicketId + " updated successfully.");
                 else
@@ -943,13 +943,13 @@ namespace NorteVex
             return sTicketId;
         }
 
-        public string updateTicketId(string sTicketId, int sConversationId, string sProcessId)
+        public string updateTicketId(string sTicketId, int iConversationId, string sProcessId)
         {
             try
             {
                 int j;
                 traceWithTime("Updating Ticket Id ");
-                j = FunctionClassObj.ExecuteCommand("UPDATE Email_"+ sProcessId + "_Master SET Ticket_Id="+ sTicketId + " WHERE Conversation_Id=" + sConversationId);
+                j = FunctionClassObj.ExecuteCommand("UPDATE Email_"+ sProcessId + "_Master SET Ticket_Id="+ sTicketId + " WHERE Conversation_Id=" + iConversationId);
                 if (j > 0)
                     traceWithTime("Ticket Id " + sTicketId + " updated successfully.");
                 else
@@ -1116,9 +1116,9 @@ namespace NorteVex
         /// <summary>
         /// use to save reply email.
         /// </summary>
-        /// <param name="iTicketId"></param>
+        /// <param name="sTicketId"></param>
         /// <param name="sEmailType"></param>
-        /// <param name="iMailBoxId"></param>
+        /// <param name="sMailBoxId"></param>
         /// <param name="sEmailFrom"></param>
         /// <param name="sEmailTo"></param>
         /// <param name="sSubject"></param>
@@ -1129,41 +1129,41 @@ namespace NorteVex
         /// <param name="sQueue_Id"></param>
         /// <param name="sLogin_Id"></param>
         /// <returns></returns>
-        public bool saveReplyEmail(string iTicketId, string sEmailType, string iMailBoxId, string sEmailFrom, string sEmailTo, string sSubject, string sConversation, string sStatus, string sStatus_Id, string sPriority_Id, string sQueue_Id, string sLogin_Id)
+        public bool saveReplyEmail(string sTicketId, string sEmailType, string sMailBoxId, string sEmailFrom, string sEmailTo, string sSubject, string sConversation, string sStatus, string sStatus_Id, string sPriority_Id, string sQueue_Id, string sLogin_Id)
         {
             bool returnValue = false;
             try
             {
-                traceWithTime("saving " + sEmailType + " for ref. no. : " + iTicketId);
-                FunctionClassObj.ExecuteCommand("INSERT INTO Email_Conversation_Master(Conversation_Date,Conversation_Type,Ticket_Id,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Status_Id,Priority_Id,Queue_Id,Login_Id,Email_Status,No_Of_Try)Values(GETDATE(),'" + sEmailType + "'," + iTicketId + @",'" + iMailBoxId + @"',NULL,NULL,'" + (sEmailFrom ?? "").Replace("'", "''") + @"','" + (sEmailTo ?? "").Replace("'", "''") + @"',NULL,NULL,'" + (sSubject ?? "").Replace("'", "''") + @"','" + (sConversation ?? "").Replace("'", "''") + @"',NULL,'" + sStatus_Id + @"','" + sPriority_Id + @"','" + sQueue_Id + @"','" + sLogin_Id + @"','" + sStatus + @"',0);");
-                traceWithTime(sEmailType + " for ticket id : " + iTicketId + " saved successfully.");
+                traceWithTime("saving " + sEmailType + " for ref. no. : " + sTicketId);
+                FunctionClassObj.ExecuteCommand("INSERT INTO Email_Conversation_Master(Conversation_Date,Conversation_Type,Ticket_Id,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Status_Id,Priority_Id,Queue_Id,Login_Id,Email_Status,No_Of_Try)Values(GETDATE(),'" + sEmailType + "'," + sTicketId + @",'" + sMailBoxId + @"',NULL,NULL,'" + (sEmailFrom ?? "").Replace("'", "''") + @"','" + (sEmailTo ?? "").Replace("'", "''") + @"',NULL,NULL,'" + (sSubject ?? "").Replace("'", "''") + @"','" + (sConversation ?? "").Replace("'", "''") + @"',NULL,'" + sStatus_Id + @"','" + sPriority_Id + @"','" + sQueue_Id + @"','" + sLogin_Id + @"','" + sStatus + @"',0);");
+                traceWithTime(sEmailType + " for ticket id : " + sTicketId + " saved successfully.");
                 returnValue = true;
             }
             catch (Exception ex)
             {
-                traceWithTime("Error saving " + sEmailType + " for ticket id : " + iTicketId + System.Environment.NewLine + "Error :" + ex.Message);
+                traceWithTime("Error saving " + sEmailType + " for ticket id : " + sTicketId + System.Environment.NewLine + "Error :" + ex.Message);
             }
             return returnValue;
         }
         /// <summary>
         /// use to save reply email
         /// </summary>
-        /// <param name="iTicketId"></param>
+        /// <param name="sTicketId"></param>
         /// <param name="sEmailType"></param>
-        /// <param name="iMailBoxId"></param>
+        /// <param name="sMailBoxId"></param>
         /// <param name="sEmailFrom"></param>
         /// <param name="sEmailTo"></param>
         /// <param name="sSubject"></param>
         /// <param name="sConversation"></param>
         /// <param name="sStatus"></param>
         /// <returns></returns>
-        public bool saveReplyEmail(string iProcessId,string iTicketId, string sEmailType, string iMailBoxId, string sEmailFrom, string sEmailTo, string sSubject, string sConversation, string sStatus)
+        public bool saveReplyEmail(string sProcessId,string sTicketId, string sEmailType, string sMailBoxId, string sEmailFrom, string sEmailTo, string sSubject, string sConversation, string sStatus)
         {
             bool returnValue = false;
             try
             {
                 traceWithTime("saving auto reply to " + sEmailTo);
-                FunctionClassObj.ExecuteCommand("INSERT INTO Email_"+ iProcessId + "_Master(Ticket_Id,Conversation_Date,Conversation_Type,Conversation_Sub_Type,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Email_Status,No_Of_Try,Process_Id)Values(" + FunctionClassObj.StringToInt(iTicketId) + ",GETDATE(),'" + sEmailType + "',"+"'Out',"+@"'" + iMailBoxId + @"',NULL,NULL,'" + (sEmailFrom ?? "").Replace("'", "''") + @"','" + (sEmailTo ?? "").Replace("'", "''") + @"',NULL,NULL,'" + (sSubject ?? "").Replace("'", "''") + @"','" + (sConversation ?? "").Replace("'", "''") + @"',NULL,'" + sStatus + @"',0," + FunctionClassObj.StringToInt(iProcessId) + ");");
+                FunctionClassObj.ExecuteCommand("INSERT INTO Email_"+ sProcessId + "_Master(Ticket_Id,Conversation_Date,Conversation_Type,Conversation_Sub_Type,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Email_Status,No_Of_Try,Process_Id)Values(" + FunctionClassObj.StringToInt(sTicketId) + ",GETDATE(),'" + sEmailType + "',"+"'Out',"+@"'" + sMailBoxId + @"',NULL,NULL,'" + (sEmailFrom ?? "").Replace("'", "''") + @"','" + (sEmailTo ?? "").Replace("'", "''") + @"',NULL,NULL,'" + (sSubject ?? "").Replace("'", "''") + @"','" + (sConversation ?? "").Replace("'", "''") + @"',NULL,'" + sStatus + @"',0," + FunctionClassObj.StringToInt(sProcessId) + ");");
                 traceWithTime("Auto reply to " + sEmailTo + " saved successfully!!");
                 returnValue = true;
             }
