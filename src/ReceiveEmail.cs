@@ -126,7 +126,7 @@ namespace NorteVex
                         arMailBox[i].PopPassword = dtMailbox.Rows[i]["Email_Password"].ToString();
                         arMailBox[i].PopSsl = Convert.ToBoolean(dtMailbox.Rows[i]["POP3_isSSl"].ToString());
                         arMailBox[i].MailPort = FunctionClassObj.StringToInt(dtMailbox.Rows[i]["POP3_Port"].ToString());
-                        arMailBox[i].SocksUsername = ConfigurationManager.AppSettings["SocksUsername"]; ;
+                        arMailBox[i].SocksUsername = ConfigurationManager.AppSettings["SocksUsername"];
                         arMailBox[i].SocksPassword = ConfigurationManager.AppSettings["SocksPassword"];
                         arMailBox[i].SocksHostname = ConfigurationManager.AppSettings["SocksHostname"];
                         arMailBox[i].SocksPort = FunctionClassObj.StringToInt(ConfigurationManager.AppSettings["SocksPort"]);
@@ -144,8 +144,8 @@ namespace NorteVex
                         noOfEmails = iTotalEmailNo = arMailBox[i].GetMailboxCount();
                         if (noOfEmails > 0)
                         {
-                            stepValue = Math.Floor(mainstepValue / (decimal)noOfEmails);
-                            remainder = mainstepValue - (stepValue * (decimal)noOfEmails);
+                            stepValue = Math.Floor(mainstepValue / noOfEmails);
+                            remainder = mainstepValue - (stepValue * noOfEmails);
                         }
                         else
                         {
@@ -164,15 +164,14 @@ namespace NorteVex
                                     {
                                         sNewUniqueMailEmailId = Guid.NewGuid().ToString();
                                         string emailbody;
-                                        var messageId = mm.GetHeaderField("Message-ID");
-                                        if (!isEmailExist(messageId, Process))
+                                        if (!isEmailExist(mm.GetHeaderField("Message-ID"), Process))
                                         {
                                             if (mm.HasHtmlBody())
                                                 emailbody = mm.GetHtmlBody();
                                             else
                                                 emailbody = mm.GetPlainTextBody();
                                             // Delete bounce messages without saving them, since auto replying to an unavailable mailbox leads to a reply loop.
-                                            if (mm.Subject.ToLower().ToString() == "mail delivery failed: returning message to sender")
+                                            if (mm.Subject.ToLower() == "mail delivery failed: returning message to sender")
                                             {
                                                 deleteEmailFromMailBox(arMailBox[i], iTotalEmailNo - noOfEmails + 1);
                                                 noOfEmails--;
@@ -500,8 +499,7 @@ namespace NorteVex
 
                 if (contantDisposition == "null" && mailMessage.MediaMainType != null && mailMessage.MediaSubType != null)
                 {
-                    string body = ((mailMessage.Body == null) ? string.Empty : mailMessage.Body);
-                    if (body != string.Empty)
+                    if (!string.IsNullOrEmpty(mailMessage.Body))
                         emailBody = mailMessage.Body;
                 }
             }
@@ -564,7 +562,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("saving email with unique id : " + sEmailUniqueId);
-                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO Email_" + sProcess + @"_Master(Conversation_Sub_Type,Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Conversation_Type,Email_Status,No_Of_Try,Process_Id)Values('In',GETDATE(),'" + iMailBoxId + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"',N'" + FilterEmailAddress(mailMailMessage.From.ToString().Replace("'", "''")) + @"',N'" + (mailMailMessage.GetTo(0) ?? "").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"',N'" + decodeSubject(mailMailMessage.Subject.ToString()).Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"','Incoming Email','None',0," + FunctionClassObj.StringToInt(sProcess) + @");SELECT SCOPE_IDENTITY()");
+                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO Email_" + sProcess + @"_Master(Conversation_Sub_Type,Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Conversation_Type,Email_Status,No_Of_Try,Process_Id)Values('In',GETDATE(),'" + iMailBoxId + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"',N'" + FilterEmailAddress(mailMailMessage.From.ToString().Replace("'", "''")) + @"',N'" + (mailMailMessage.GetTo(0) ?? "").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"',N'" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"',N'" + decodeSubject(mailMailMessage.Subject).Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"',N'" + sRawEmailContent.Replace("'", "''") + @"','Incoming Email','None',0," + FunctionClassObj.StringToInt(sProcess) + @");SELECT SCOPE_IDENTITY()");
                 traceWithTime("email with unique id : " + sEmailUniqueId + " saved successfully");
                 returnValue = true;
             }
@@ -615,7 +613,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("saving email with unique id : " + sEmailUniqueId);
-                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO TMS_Conversation_Master(Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Status_Id,Queue_Id,Priority_Id,Login_Id,Conversation_Type,Email_Status,No_Of_Try)Values(GETDATE(),'" + Convert.ToString(iMailBoxId) + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"','" + mailMailMessage.From.ToString().Replace("'", "''") + @"','" + (mailMailMessage.GetTo(0) ?? "").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"','" + mailMailMessage.Subject.ToString().Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"'," + sStatus + @"," + sQueue + @",0,0,'Incoming Email','None',0);SELECT SCOPE_IDENTITY()");
+                SrNo = FunctionClassObj.ExecuteScalar(@"INSERT INTO TMS_Conversation_Master(Conversation_Date,Account_Id,Email_UId,Email_Message_Id,[From],[To],Bcc,Cc,Subject,Conversation,Email_RawContent,Status_Id,Queue_Id,Priority_Id,Login_Id,Conversation_Type,Email_Status,No_Of_Try)Values(GETDATE(),'" + iMailBoxId + @"','" + sEmailUniqueId.Replace("'", "''") + @"','" + mailMailMessage.GetHeaderField("Message-ID").Replace("'", "''") + @"','" + mailMailMessage.From.ToString().Replace("'", "''") + @"','" + (mailMailMessage.GetTo(0) ?? "").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + @"','" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + @"','" + mailMailMessage.Subject.Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"','" + sRawEmailContent.Replace("'", "''") + @"'," + sStatus + @"," + sQueue + @",0,0,'Incoming Email','None',0);SELECT SCOPE_IDENTITY()");
                 traceWithTime("email with unique id : " + sEmailUniqueId + " saved successfully");
                 returnValue = true;
             }
@@ -838,7 +836,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("Checking Ticket Id :- " + sTicketId + " in database.");
-                int iTotalRecord = FunctionClassObj.ExecuteScalar("SELECT Count(Ticket_Id) FROM Email_" + iProcessId.ToString() + "_Master WHERE Ticket_Id = " + FunctionClassObj.StringToInt(sTicketId));
+                int iTotalRecord = FunctionClassObj.ExecuteScalar("SELECT Count(Ticket_Id) FROM Email_" + iProcessId + "_Master WHERE Ticket_Id = " + FunctionClassObj.StringToInt(sTicketId));
                 if (iTotalRecord > 0)
                 {
                     traceWithTime(sTicketId + " Ticket Id found in database");
@@ -859,7 +857,7 @@ namespace NorteVex
             try
             {
                 traceWithTime("Checking Ticket Id :- " + sTicketId + " in database.");
-                int iTotalRecord = FunctionClassObj.ExecuteScalar("SELECT Count(Ticket_Id) FROM Ticket_Master WHERE Ticket_Id = " + Convert.ToString(FunctionClassObj.StringToInt(sTicketId)) + " AND Status NOT LIKE '" + sFinalStatus + "'");
+                int iTotalRecord = FunctionClassObj.ExecuteScalar("SELECT Count(Ticket_Id) FROM Ticket_Master WHERE Ticket_Id = " + FunctionClassObj.StringToInt(sTicketId) + " AND Status NOT LIKE '" + sFinalStatus + "'");
                 if (iTotalRecord > 0)
                 {
                     traceWithTime(sTicketId + " Ticket Id found in  database");
@@ -1214,14 +1212,9 @@ namespace NorteVex
         public delegate void traceMessagedelegate(string strMessage);
         private void traceMessage(string strMessage)
         {
-            if (lblStatus.InvokeRequired == true)
+            if (lblStatus.InvokeRequired)
             {
-                traceMessagedelegate del = new traceMessagedelegate(traceMessage);
-                Object[] args =
-                {
-                    strMessage
-                };
-                lblStatus.Invoke(del, args);
+                lblStatus.Invoke(new traceMessagedelegate(traceMessage), new object[] { strMessage });
             }
             else
                 lblStatus.Text = strMessage;
@@ -1232,12 +1225,7 @@ namespace NorteVex
         {
             if (progressBar1.InvokeRequired)
             {
-                updateProgressBardelegate del = new updateProgressBardelegate(updateProgressBar);
-                Object[] args =
-                {
-                     value
-                 };
-                progressBar1.Invoke(del, args);
+                progressBar1.Invoke(new updateProgressBardelegate(updateProgressBar), new object[] { value });
             }
             else
                 progressBar1.Value += value;

@@ -256,7 +256,7 @@ namespace NorteVex
                     if (iTotalMailBox > 0)
                     {
                         // calculate the initial value and difference
-                        mainstepValue = Math.Floor((decimal)100 / Convert.ToDecimal(iTotalMailBox));
+                        mainstepValue = Math.Floor(100 / Convert.ToDecimal(iTotalMailBox));
                         mainstepDifference = 100 - (mainstepValue * iTotalMailBox);
                         try
                         {
