@@ -1,11 +1,9 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Configuration;
 using System.Data;
 using System.Windows.Forms;
 using System.Threading;
-using System.Net.Mail;
 using System.Text;
 using System.Text.RegularExpressions;
 using Pop3;

@@ -1,14 +1,9 @@
 using System;
-using System.CodeDom;
-using System.ComponentModel;
 using System.Configuration;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
 using System.IO;
-using Chilkat;
-using System.Net.NetworkInformation;
-using System.Net.Mail;
 
 namespace NorteVex
 {
